@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -46,6 +47,8 @@ namespace GameItemTracker.Classes
             _userId = userId;
             userId = HttpUtility.UrlEncode(userId);
             roomId = HttpUtility.UrlEncode(roomId);
+            var address = Properties.Settings.Default.ServerAddress.Replace("http", "ws");
+            await ws.ConnectAsync(new Uri($"{address}/ws?userId={userId}&roomId={roomId}"), CancellationToken.None);
 
             // The loop is async, so this await finishes once the loop reaches its first await. The
             // loop keeps running after InitAsync returns.
@@ -66,7 +69,15 @@ namespace GameItemTracker.Classes
                 // the loop reads the next message.
                 try
                 {
-                    var incoming = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                    // A message longer than the buffer comes in several receives; it is read to its
+                    // end before it is parsed.
+                    using var message = new MemoryStream();
+                    WebSocketReceiveResult incoming;
+                    do
+                    {
+                        incoming = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                        message.Write(buffer, 0, incoming.Count);
+                    } while (!incoming.EndOfMessage);
                     if (incoming.MessageType == WebSocketMessageType.Close)
                     {
                         ConnectionChangedEvent?.Invoke(this, new ConnectionChangedEventArgs
@@ -77,9 +88,7 @@ namespace GameItemTracker.Classes
                         break;
                     }
 
-                    // Only the bytes of this single receive are parsed, and the buffer holds
-                    // 12,288 bytes.
-                    string incomingMessage = Encoding.UTF8.GetString(buffer, 0, incoming.Count);
+                    string incomingMessage = Encoding.UTF8.GetString(message.ToArray());
                     JObject jsonData = JObject.Parse(incomingMessage);
                     string type = ((string)jsonData["type"]);
 

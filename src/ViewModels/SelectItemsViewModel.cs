@@ -70,7 +70,7 @@ public partial class SelectItemsViewModel : MyBaseViewModel
             // after TrackingPage has loaded.
             frame.Navigated += (s, e) =>
             {
-                ((frame.Content as TrackingPage).DataContext as TrackingViewModel).LoadItems(itemsToTrack);
+                ((frame.Content as TrackingPage)?.DataContext as TrackingViewModel)?.LoadItems(itemsToTrack);
             };
         }
     }

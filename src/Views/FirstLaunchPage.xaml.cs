@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using GameItemTracker.Classes;
 using GameItemTracker.Controls;
-using GameItemTracker.Messages;
 using GameItemTracker.Models;
 using GameItemTracker.ViewModels;
 using System.Globalization;
@@ -20,6 +19,7 @@ namespace GameItemTracker.Views
         public FirstLaunchPage()
         {
             InitializeComponent();
+            Loaded += (s, e) => ((FirstLaunchViewModel)DataContext).AppearingCommand.Execute(null);
         }
 
         /// <summary>

@@ -1,0 +1,7 @@
+namespace GameItemTracker.Models;
+
+public class AppLanguage
+{
+    public string Title { get; set; }
+    public string CultureName { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace GameItemTracker
+{
+    public enum ToastType
+    {
+        Success
+    }
+}
