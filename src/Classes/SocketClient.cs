@@ -66,7 +66,7 @@ namespace GameItemTracker.Classes
             while (keepListening)
             {
                 // A failure in one message is swallowed, including a subscriber's exception, and
-                // the loop reads the next message.
+                // the loop reads the next message while the socket is open.
                 try
                 {
                     // A message longer than the buffer comes in several receives; it is read to its
@@ -159,6 +159,17 @@ namespace GameItemTracker.Classes
                 catch (Exception ex)
                 {
                     ex.ToString();
+                    // A socket that is no longer open fails every receive at once, so the loop ends
+                    // here and tells the caller, as on a close.
+                    if (ws.State != WebSocketState.Open)
+                    {
+                        ConnectionChangedEvent?.Invoke(this, new ConnectionChangedEventArgs
+                        {
+                            State = ws.State,
+                            CloseStatus = ws.CloseStatus
+                        });
+                        break;
+                    }
                 }
             }
         }
@@ -219,7 +230,7 @@ namespace GameItemTracker.Classes
 
         public async Task DisconnectAsync()
         {
-            // Any failure in send, close or dispose is swallowed.
+            // Any failure in send or close is swallowed; the socket is disposed either way.
             try
             {
                 // The flag is cleared before the notice, so the loop stops after its next receive.
@@ -233,9 +244,9 @@ namespace GameItemTracker.Classes
                 await ws.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
                 await Task.Delay(1000);
                 await ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "End", CancellationToken.None);
-                ws.Dispose();
             }
             catch (Exception ex) { }
+            finally { ws.Dispose(); }
         }
         public string GenerateRoomId()
         {

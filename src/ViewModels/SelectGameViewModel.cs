@@ -16,6 +16,11 @@ public partial class SelectGameViewModel : MyBaseViewModel
     [ObservableProperty] private ObservableCollection<Game> games = new ObservableCollection<Game>();
     [ObservableProperty] Player player;
 
+    /// <summary>
+    /// One timer re-sends the player info for every game list page; a new page stops the last one.
+    /// </summary>
+    static DispatcherTimer timer;
+
     public SelectGameViewModel()
     {
 
@@ -64,7 +69,8 @@ public partial class SelectGameViewModel : MyBaseViewModel
             await App.SignalRHub.ConnectAsync(App.CurrentPlayer.Id);
             
             // Player info is re-sent every 40 seconds, but only if the calls above did not throw.
-            var timer = new DispatcherTimer()
+            timer?.Stop();
+            timer = new DispatcherTimer()
             {
                 Interval = TimeSpan.FromSeconds(40)
             };

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
+using System.Windows.Navigation;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using GameItemTracker.Classes;
@@ -67,11 +68,14 @@ public partial class SelectItemsViewModel : MyBaseViewModel
             MainWindow.ClearHistory();
             frame.Source = new Uri("/Views/TrackingPage.xaml",UriKind.Relative);
             // Items are handed over in Navigated because the page's view model is reachable only
-            // after TrackingPage has loaded.
-            frame.Navigated += (s, e) =>
+            // after TrackingPage has loaded; the handler then leaves the frame.
+            NavigatedEventHandler loadItems = null;
+            loadItems = (s, e) =>
             {
+                if (frame.Content is TrackingPage) frame.Navigated -= loadItems;
                 ((frame.Content as TrackingPage)?.DataContext as TrackingViewModel)?.LoadItems(itemsToTrack);
             };
+            frame.Navigated += loadItems;
         }
     }
 }

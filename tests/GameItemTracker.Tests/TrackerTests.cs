@@ -89,7 +89,7 @@ public class TrackerTests
     }
 
     [Fact]
-    public async Task SocketClientTellsTheOthersWhoDisconnected()
+    public async Task SocketClientTellsWhoLeftAndSeesTheServerGo()
     {
         var (app, address) = await StartServerAsync();
         await using var _ = app;
@@ -104,5 +104,11 @@ public class TrackerTests
         await a.DisconnectAsync();
 
         Assert.Equal("A", await Within(disconnected));
+
+        // The server goes away without a close: b's receive fails, and b tells its caller.
+        var lost = new TaskCompletionSource<System.Net.WebSockets.WebSocketState>();
+        b.ConnectionChangedEvent += (s, e) => lost.TrySetResult(e.State);
+        await app.StopAsync(new CancellationToken(true));
+        Assert.NotEqual(System.Net.WebSockets.WebSocketState.Open, await Within(lost));
     }
 }
