@@ -46,21 +46,19 @@ public partial class Item : ObservableObject
     public void SetImage(string imagePath)
     {
         BitmapImage imageSource = new();
-        var path = imagePath;
         // A missing file leaves an empty, uninitialised BitmapImage rather than null.
-        if (File.Exists(path))
+        if (File.Exists(imagePath))
         {
-            imageSource = ToImage(File.ReadAllBytes(path));
+            imageSource = ToImage(File.ReadAllBytes(imagePath));
         }
         Image = imageSource;
     }
     public void SetImageEmpty(string imagePath)
     {
         BitmapImage imageSource = new();
-        var path = imagePath;
-        if (File.Exists(path))
+        if (File.Exists(imagePath))
         {
-            imageSource = ToImage(File.ReadAllBytes(path));
+            imageSource = ToImage(File.ReadAllBytes(imagePath));
         }
         ImageEmpty = imageSource;
     }

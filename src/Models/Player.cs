@@ -30,11 +30,8 @@ public partial class Player : ObservableObject
             {
                 return null;
             }
-            BitmapImage imageSource = new();
-
             // Picture must be base64 text; invalid text throws FormatException.
-            imageSource = ToImage(Convert.FromBase64String(Picture));
-            return imageSource;
+            return ToImage(Convert.FromBase64String(Picture));
         }
     }
     private BitmapImage ToImage(byte[] array)

@@ -69,7 +69,7 @@ public partial class FirstLaunchViewModel : MyBaseViewModel
             // The height keeps the aspect ratio; e.g. 400x300 gives a ratio of 0.75, so the height
             // at width 110 is 82.5, truncated to 82.
             var ratio = (double)originalBitmap.Height / originalBitmap.Width;
-            var newHeight = (int)(newWidth) * ratio;
+            var newHeight = newWidth * ratio;
             using (SKBitmap resizedBitmap = originalBitmap.Resize(new SKImageInfo(newWidth, (int)newHeight), SKFilterQuality.Low))
             {
                 using (SKImage resizedImage = SKImage.FromBitmap(resizedBitmap))
