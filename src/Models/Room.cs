@@ -45,10 +45,10 @@ public partial class Room : ObservableObject
             // Every player is rewritten, which clears flags left by an earlier call.
             player.IsCurrentPlayer = player.Id == CurrentPlayer.Id;
         }
-        await ConnectToSocketAsync();
+        await ConnectToRoomHubAsync();
     }
 
-    public async Task ConnectToSocketAsync()
+    public async Task ConnectToRoomHubAsync()
     {
         await App.SignalRHub.ConnectToRoomHub(RoomId);
     }

@@ -57,7 +57,7 @@ namespace GameItemTracker.ViewModels
 
         #region Event Handlers
 
-        #region Sinalr Event Handles
+        #region SignalR Event Handles
 
         #region Attach the handlers
         private void AddSignalRHubEventHandlers()
@@ -250,7 +250,7 @@ namespace GameItemTracker.ViewModels
         private async Task Appearing()
         {
             (Application.Current.MainWindow as MainWindow).frame.Navigating += Frame_Navigating;
-            (Application.Current.MainWindow as MainWindow).Closing += RoomPageViewModel_Closing;
+            (Application.Current.MainWindow as MainWindow).Closing += MainWindow_Closing;
 
             // Handlers are attached before the room is initialised, so hub events raised during
             // initialisation reach this view model.
@@ -275,7 +275,7 @@ namespace GameItemTracker.ViewModels
             RemoveSignalRHubEventHandlers();
             await App.SignalRHub.DisconnectFromRoomHub(Room.RoomId);
             (Application.Current.MainWindow as MainWindow).frame.Navigating -= Frame_Navigating;
-            (Application.Current.MainWindow as MainWindow).Closing -= RoomPageViewModel_Closing;
+            (Application.Current.MainWindow as MainWindow).Closing -= MainWindow_Closing;
 
             MainWindow.NavigateToHome();
         }
@@ -346,14 +346,14 @@ namespace GameItemTracker.ViewModels
                 RemoveSignalRHubEventHandlers();
                 await App.SignalRHub.DisconnectFromRoomHub(Room.RoomId);
                 (Application.Current.MainWindow as MainWindow).frame.Navigating -= Frame_Navigating;
-                (Application.Current.MainWindow as MainWindow).Closing -= RoomPageViewModel_Closing;
+                (Application.Current.MainWindow as MainWindow).Closing -= MainWindow_Closing;
             }
         }
 
         /// <summary>
         /// Leaves the room when the main window closes. The close itself is not cancelled.
         /// </summary>
-        private async void RoomPageViewModel_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private async void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (extWindow != null)
             {
@@ -365,7 +365,7 @@ namespace GameItemTracker.ViewModels
             RemoveSignalRHubEventHandlers();
             await App.SignalRHub.DisconnectFromRoomHub(Room.RoomId);
             (Application.Current.MainWindow as MainWindow).frame.Navigating -= Frame_Navigating;
-            (Application.Current.MainWindow as MainWindow).Closing -= RoomPageViewModel_Closing;
+            (Application.Current.MainWindow as MainWindow).Closing -= MainWindow_Closing;
         }
         #endregion
         #endregion
