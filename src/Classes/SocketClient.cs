@@ -80,11 +80,7 @@ namespace GameItemTracker.Classes
                     } while (!incoming.EndOfMessage);
                     if (incoming.MessageType == WebSocketMessageType.Close)
                     {
-                        ConnectionChangedEvent?.Invoke(this, new ConnectionChangedEventArgs
-                        {
-                            State = ws.State,
-                            CloseStatus = ws.CloseStatus
-                        });
+                        RaiseConnectionChanged();
                         break;
                     }
 
@@ -163,15 +159,20 @@ namespace GameItemTracker.Classes
                     // here and tells the caller, as on a close.
                     if (ws.State != WebSocketState.Open)
                     {
-                        ConnectionChangedEvent?.Invoke(this, new ConnectionChangedEventArgs
-                        {
-                            State = ws.State,
-                            CloseStatus = ws.CloseStatus
-                        });
+                        RaiseConnectionChanged();
                         break;
                     }
                 }
             }
+        }
+
+        private void RaiseConnectionChanged()
+        {
+            ConnectionChangedEvent?.Invoke(this, new ConnectionChangedEventArgs
+            {
+                State = ws.State,
+                CloseStatus = ws.CloseStatus
+            });
         }
 
         public async Task SendUserInfoToServerAsync(Player player)
