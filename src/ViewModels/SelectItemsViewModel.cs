@@ -72,8 +72,11 @@ public partial class SelectItemsViewModel : MyBaseViewModel
             NavigatedEventHandler loadItems = null;
             loadItems = (s, e) =>
             {
-                if (frame.Content is TrackingPage) frame.Navigated -= loadItems;
-                ((frame.Content as TrackingPage)?.DataContext as TrackingViewModel)?.LoadItems(itemsToTrack);
+                if (frame.Content is TrackingPage page)
+                {
+                    frame.Navigated -= loadItems;
+                    (page.DataContext as TrackingViewModel)?.LoadItems(itemsToTrack);
+                }
             };
             frame.Navigated += loadItems;
         }
